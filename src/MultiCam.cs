@@ -1,0 +1,217 @@
+using System;
+namespace Euresys
+{
+ public class MultiCamException : Exception
+    {
+     protected String str;
+
+     /// <summary>
+     /// The native error text becomes Message; the base Exception message is not set.
+     /// </summary>
+     public MultiCamException(String err)
+	 {
+	     str= err;
+	 }
+
+     override public String Message
+	 {get {return str;}}
+     		
+    }
+
+} //namespace Euresys
+
+/* Holds the destruction callback delegate */
+partial class DestructionCallbackContainer
+{
+    public static DestructionDelegate destructionDelegate_;
+    
+    static DestructionCallbackContainer()
+    {
+	destructionDelegate_= new DestructionDelegate(DestructionCallback);
+    }
+}
+
+namespace Euresys.MultiCam
+{
+ public partial class Configuration
+    {
+	/// <summary>
+	/// Config wraps the global configuration without ownership, so Dispose never destroys it.
+	/// </summary>
+	public static unsafe Configuration          Config= new Euresys.MultiCam.Configuration(Configuration_Config(), Ownership.DoNotTakeOwnership);
+	//##############################################################
+	public unsafe void* impl_;
+	public    Ownership ownership_;
+	public unsafe void Configuration_SetImpl(void *impl, Ownership own)
+	    {impl_= impl; ownership_= own;}
+	//##############################################################
+	public unsafe void Invalidate()
+	    {
+		this.impl_= null;
+	     }
+
+     
+     public unsafe void Dispose()
+	 {
+		 // The lock only guards the null test; the native destructor runs outside it.
+		 MultiCam_LockDestructorCriticalSection();
+		
+		 if (impl_ == (void*)0){
+		     MultiCam_UnlockDestructorCriticalSection();
+		     return;
+		 }
+		 
+		 MultiCam_UnlockDestructorCriticalSection();
+		
+		 // Only owned handles are destroyed natively; borrowed ones are merely detached.
+		 if (ownership_ == Ownership.TakeOwnership)
+		     {
+			 sbyte* err;
+			 err =  Configuration_Dtor(impl_);
+			     // A non-null result is an error text; when it throws, impl_ stays set and a later
+			     // Dispose retries.
+			     if (err != null)
+				 throw new MultiCamException(new String(err));
+		     }
+		 this.impl_= null;
+	 }
+
+     public void __dtor()
+	 {
+		 // Finalization is suppressed before Dispose, so a throwing Dispose still leaves no
+		 // finalizer to run.
+		 System.GC.SuppressFinalize(this);
+		 Dispose();
+	 }
+    }
+
+ public partial class Surface
+    {
+	//##############################################################
+	public unsafe void* impl_;
+	public    Ownership ownership_;
+	public unsafe void Surface_SetImpl(void *impl, Ownership own)
+	    {impl_= impl; ownership_= own;}
+	//##############################################################
+	public void __dtor()
+	 { 
+		 System.GC.SuppressFinalize(this);
+		 Dispose();
+	 }
+    }
+
+ public partial class Board : BoardDelegation
+    {
+	//##############################################################
+	public unsafe void* impl_;
+	public    Ownership ownership_;
+	public unsafe void Board_SetImpl(void *impl, Ownership own)
+	    {impl_= impl; ownership_= own;}
+	//##############################################################
+	public void __dtor()
+	 { 
+		 System.GC.SuppressFinalize(this);
+		 Dispose();
+	 }
+    }
+
+ public partial class Channel : ChannelDelegation
+    {
+	//##############################################################
+	public unsafe void* impl_;
+	public    Ownership ownership_;
+	public unsafe void Channel_SetImpl(void *impl, Ownership own)
+	    {impl_= impl; ownership_= own;}
+	//##############################################################
+
+	public void __dtor()
+	 { 
+		 System.GC.SuppressFinalize(this);
+		 Dispose();
+	 }
+    }
+
+ public partial class BoardList
+    {
+     /// <summary>
+     /// Boards wraps the global list without ownership, so its Dispose never calls BoardList_Dtor.
+     /// </summary>
+     public static unsafe BoardList                Boards= new BoardList(BoardList_Boards(), Ownership.DoNotTakeOwnership);
+	//##############################################################
+	public unsafe void* impl_;
+	public    Ownership ownership_;
+	public unsafe void BoardList_SetImpl(void *impl, Ownership own)
+	    {impl_= impl; ownership_= own;}
+	//##############################################################
+	public unsafe void Invalidate()
+	    {
+		this.impl_= null;
+	     }
+
+     
+     public unsafe void Dispose()
+	 {
+		 // The lock only guards the null test; the native destructor runs outside it.
+		 MultiCam_LockDestructorCriticalSection();
+		
+		 if (impl_ == (void*)0){
+		     MultiCam_UnlockDestructorCriticalSection();
+		     return;
+		 }
+		 
+		 MultiCam_UnlockDestructorCriticalSection();
+		
+		 if (ownership_ == Ownership.TakeOwnership)
+		     {
+			 sbyte* err;
+			 err =  BoardList_Dtor(impl_);
+			     // A non-null result is an error text; when it throws, impl_ stays set so Dispose
+			     // can be retried.
+			     if (err != null)
+				 throw new MultiCamException(new String(err));
+		     }
+		 this.impl_= null;
+	 }
+
+     public void __dtor()
+	 {
+		 System.GC.SuppressFinalize(this);
+		 Dispose();
+	 }
+    }
+
+ public partial class SignalInfo
+    {
+	//##############################################################
+	public unsafe void* impl_;
+	public    Ownership ownership_;
+	public unsafe void SignalInfo_SetImpl(void *impl, Ownership own)
+	    {impl_= impl; ownership_= own;}
+	//##############################################################
+	public void __dtor()
+	 { 
+		 System.GC.SuppressFinalize(this);
+		 Dispose();
+	 }
+    }
+
+ /* static functions - no object necessary */
+ public partial class MultiCam
+ {
+     public static unsafe void Initialize()
+	 {
+		 sbyte* err;
+		 // A non-null return is an error text turned into an exception; null means success.
+		 err= global_Initialize();
+		     if (err != null)
+			 throw new MultiCamException(new String(err));
+	 }
+     public static unsafe void Terminate()
+	 {
+		 sbyte* err;
+		 err= global_Terminate();
+		     if (err != null)
+			 throw new MultiCamException(new String(err));
+	 }
+ };
+}
