@@ -1,4 +1,6 @@
 using System;
+using System.Runtime.InteropServices;
+using static Euresys.MultiCam.MultiCam;
 namespace Euresys
 {
  public class MultiCamException : Exception
@@ -29,6 +31,13 @@ partial class DestructionCallbackContainer
     {
 	destructionDelegate_= new DestructionDelegate(DestructionCallback);
     }
+
+    /* The driver's globals are gone: detach their wrappers */
+    static void DestructionCallback(int __unnamed000)
+    {
+	Euresys.MultiCam.Configuration.Config.Invalidate();
+	Euresys.MultiCam.BoardList.Boards.Invalidate();
+    }
 }
 
 namespace Euresys.MultiCam
@@ -42,6 +51,8 @@ namespace Euresys.MultiCam
 	//##############################################################
 	public unsafe void* impl_;
 	public    Ownership ownership_;
+	public unsafe Configuration(void *impl, Ownership own)
+	    {Configuration_SetImpl(impl, own);}
 	public unsafe void Configuration_SetImpl(void *impl, Ownership own)
 	    {impl_= impl; ownership_= own;}
 	//##############################################################
@@ -93,6 +104,26 @@ namespace Euresys.MultiCam
 	public unsafe void Surface_SetImpl(void *impl, Ownership own)
 	    {impl_= impl; ownership_= own;}
 	//##############################################################
+
+     public unsafe void Dispose()
+	 {
+		 MultiCam_LockDestructorCriticalSection();
+		 if (impl_ == (void*)0){
+		     MultiCam_UnlockDestructorCriticalSection();
+		     return;
+		 }
+		 MultiCam_UnlockDestructorCriticalSection();
+
+		 if (ownership_ == Ownership.TakeOwnership)
+		     {
+			 sbyte* err;
+			 err =  Surface_Dtor(impl_);
+			     if (err != null)
+				 throw new MultiCamException(new String(err));
+		     }
+		 this.impl_= null;
+	 }
+
 	public void __dtor()
 	 { 
 		 System.GC.SuppressFinalize(this);
@@ -108,6 +139,26 @@ namespace Euresys.MultiCam
 	public unsafe void Board_SetImpl(void *impl, Ownership own)
 	    {impl_= impl; ownership_= own;}
 	//##############################################################
+
+     public unsafe void Dispose()
+	 {
+		 MultiCam_LockDestructorCriticalSection();
+		 if (impl_ == (void*)0){
+		     MultiCam_UnlockDestructorCriticalSection();
+		     return;
+		 }
+		 MultiCam_UnlockDestructorCriticalSection();
+
+		 if (ownership_ == Ownership.TakeOwnership)
+		     {
+			 sbyte* err;
+			 err =  Board_Dtor(impl_);
+			     if (err != null)
+				 throw new MultiCamException(new String(err));
+		     }
+		 this.impl_= null;
+	 }
+
 	public void __dtor()
 	 { 
 		 System.GC.SuppressFinalize(this);
@@ -123,6 +174,26 @@ namespace Euresys.MultiCam
 	public unsafe void Channel_SetImpl(void *impl, Ownership own)
 	    {impl_= impl; ownership_= own;}
 	//##############################################################
+
+     public unsafe void Dispose()
+	 {
+		 MultiCam_LockDestructorCriticalSection();
+		 if (impl_ == (void*)0){
+		     MultiCam_UnlockDestructorCriticalSection();
+		     return;
+		 }
+		 MultiCam_UnlockDestructorCriticalSection();
+
+		 if (ownership_ == Ownership.TakeOwnership)
+		     {
+			 sbyte* err;
+			 err =  Channel_Dtor(impl_);
+			     if (err != null)
+				 throw new MultiCamException(new String(err));
+		     }
+		 this.impl_= null;
+	 }
+
 
 	public void __dtor()
 	 { 
@@ -140,6 +211,8 @@ namespace Euresys.MultiCam
 	//##############################################################
 	public unsafe void* impl_;
 	public    Ownership ownership_;
+	public unsafe BoardList(void *impl, Ownership own)
+	    {BoardList_SetImpl(impl, own);}
 	public unsafe void BoardList_SetImpl(void *impl, Ownership own)
 	    {impl_= impl; ownership_= own;}
 	//##############################################################
@@ -188,6 +261,26 @@ namespace Euresys.MultiCam
 	public unsafe void SignalInfo_SetImpl(void *impl, Ownership own)
 	    {impl_= impl; ownership_= own;}
 	//##############################################################
+
+     public unsafe void Dispose()
+	 {
+		 MultiCam_LockDestructorCriticalSection();
+		 if (impl_ == (void*)0){
+		     MultiCam_UnlockDestructorCriticalSection();
+		     return;
+		 }
+		 MultiCam_UnlockDestructorCriticalSection();
+
+		 if (ownership_ == Ownership.TakeOwnership)
+		     {
+			 sbyte* err;
+			 err =  SignalInfo_Dtor(impl_);
+			     if (err != null)
+				 throw new MultiCamException(new String(err));
+		     }
+		 this.impl_= null;
+	 }
+
 	public void __dtor()
 	 { 
 		 System.GC.SuppressFinalize(this);
@@ -213,5 +306,25 @@ namespace Euresys.MultiCam
 		     if (err != null)
 			 throw new MultiCamException(new String(err));
 	 }
+
+     /* The native driver layer; a call that returns a non-null text has failed with that text */
+     [DllImport("grabber")] internal static extern unsafe sbyte* global_Initialize();
+     [DllImport("grabber")] internal static extern unsafe sbyte* global_Terminate();
+     [DllImport("grabber")] internal static extern unsafe void* Configuration_Config();
+     [DllImport("grabber")] internal static extern unsafe sbyte* Configuration_Dtor(void* impl);
+     [DllImport("grabber")] internal static extern unsafe void* BoardList_Boards();
+     [DllImport("grabber")] internal static extern unsafe sbyte* BoardList_Dtor(void* impl);
+     [DllImport("grabber")] internal static extern unsafe sbyte* Surface_Dtor(void* impl);
+     [DllImport("grabber")] internal static extern unsafe sbyte* Board_Dtor(void* impl);
+     [DllImport("grabber")] internal static extern unsafe sbyte* Channel_Dtor(void* impl);
+     [DllImport("grabber")] internal static extern unsafe sbyte* SignalInfo_Dtor(void* impl);
+     [DllImport("grabber")] internal static extern void MultiCam_LockDestructorCriticalSection();
+     [DllImport("grabber")] internal static extern void MultiCam_UnlockDestructorCriticalSection();
+     [DllImport("grabber")] internal static extern unsafe void* MultiCam_Malloc(uint size);
+     [DllImport("grabber")] internal static extern unsafe void MultiCam_Free(void* block);
+     [DllImport("grabber")] internal static extern unsafe sbyte* Channel_RegisterCallback(void* channel, void* function, void* context, int signal);
+     [DllImport("grabber")] internal static extern unsafe sbyte* Channel_UnregisterCallback(void* channel, int signal);
+     [DllImport("grabber")] internal static extern unsafe sbyte* Board_RegisterCallback(void* board, void* function, void* context, int signal);
+     [DllImport("grabber")] internal static extern unsafe sbyte* Board_UnregisterCallback(void* board, int signal);
  };
 }

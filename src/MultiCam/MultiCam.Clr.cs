@@ -1,6 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Collections;
+using static Euresys.MultiCam.MultiCam;
+using BoardCallbacksClass = Euresys.MultiCam.CallbacksClass;
 
 namespace Euresys.MultiCam {
  public class SignalVoidStarMap
@@ -37,7 +39,7 @@ namespace Euresys.MultiCam {
 		 System.Collections.IEnumerator enumerator= callbacks_.Keys.GetEnumerator();
 		 for (int i=0; i<=index;++i)
 		     enumerator.MoveNext();
-		 return ((ValWrap)enumerator.Current).Value;
+		 return (int)((ValWrap)enumerator.Current).Value;
 	 }
 
 	 public int GetCountEntries()
@@ -52,12 +54,11 @@ namespace Euresys.MultiCam {
 	 }
      class ValWrap
      {
-		 public int Value;
+		 public long Value;
 		 public unsafe ValWrap(void* value)
 	     {
-			 // The pointer is narrowed to int, so only the low 32 bits of the address are kept in
-			 // Value.
-			 Value = (int)value;
+			 // Value is wide enough for the whole address.
+			 Value = (long)value;
 		 }
 		 public ValWrap(int value)
 	     {
@@ -65,7 +66,7 @@ namespace Euresys.MultiCam {
 		 }
 	     public override int GetHashCode()
 	     {
-		     return Value;
+		     return Value.GetHashCode();
 	     }
 
 	     public override bool Equals(object obj)
@@ -96,6 +97,17 @@ namespace Euresys.MultiCam {
 	 }
  };
 
+ /* The unmanaged callback structure, for channels and boards: GCHandles of the delegation object
+    and of the client's delegate, and the signal */
+ struct CallbacksClass
+ {
+	 public IntPtr callbackThisPtr_;
+	 public IntPtr clientCallbackDelegatePtr_;
+	 public int signal_;
+ };
+
+ unsafe delegate void CallbackDelegate(void* context, void* info);
+
  public partial class ChannelDelegation {
 
      SignalVoidStarMap	cbmap_;
@@ -116,7 +128,7 @@ namespace Euresys.MultiCam {
 		
 		/* Allocate buffer */
 		 CallbacksClass * c = null; 
-		 c = (CallbacksClass*)MultiCam_Malloc(12u);
+		 c = (CallbacksClass*)MultiCam_Malloc((uint)sizeof(CallbacksClass));
 		 try{
 		     /* Create the callback structure structure */
 		     if (c != null)
@@ -164,11 +176,43 @@ namespace Euresys.MultiCam {
 	 }
 	 
      unsafe void RegisterCallback(void* callbackFunction, void* callBackContext, int signal)
-	 {// no action required
+	 {
+		 sbyte* err= Channel_RegisterCallback(((Channel)this).impl_, callbackFunction, callBackContext, signal);
+		     if (err != null)
+			 throw new MultiCamException(new String(err));
 	 }
 	
-	void UnregisterCallback(int signal)
-	 {// no action required
+	unsafe void UnregisterCallback(int signal)
+	 {
+		 sbyte* err= Channel_UnregisterCallback(((Channel)this).impl_, signal);
+		     if (err != null)
+			 throw new MultiCamException(new String(err));
+	 }
+
+     /* Construct the callback structure in place: both handles exist, their targets are set later */
+     internal static unsafe CallbacksClass* Callbacks_(CallbacksClass* c, int signal)
+	 {
+		 c->callbackThisPtr_= (IntPtr)GCHandle.Alloc(null);
+		 c->clientCallbackDelegatePtr_= (IntPtr)GCHandle.Alloc(null);
+		 c->signal_= signal;
+		 return c;
+	 }
+
+     internal static unsafe void Callbacks_Delete(CallbacksClass* c, void* block)
+	 {
+		 MultiCam_Free(block);
+	 }
+
+     /* The high level generic callback dispatch method, and the delegate that keeps it alive */
+     static unsafe CallbackDelegate callbackDelegate_= new CallbackDelegate(Callback);
+     static IntPtr cb_= Marshal.GetFunctionPointerForDelegate(callbackDelegate_);
+
+     static unsafe void Callback(void* context, void* info)
+	 {
+		 CallbacksClass* c= (CallbacksClass*)context;
+		 SignalInfo signalInfo= new SignalInfo();
+		 signalInfo.SignalInfo_SetImpl(info, Ownership.DoNotTakeOwnership);
+		 ((ChannelDelegate)((GCHandle)c->clientCallbackDelegatePtr_).Target)((Channel)((GCHandle)c->callbackThisPtr_).Target, signalInfo);
 	 }
 	
 	public void __dtor()
@@ -196,7 +240,7 @@ namespace Euresys.MultiCam {
 		
 		/* Allocate buffer */
 		 BoardCallbacksClass * c = null; 
-		 c = (BoardCallbacksClass*)MultiCam_Malloc(12u);
+		 c = (BoardCallbacksClass*)MultiCam_Malloc((uint)sizeof(BoardCallbacksClass));
 		 try{
 		     /* Create the callback structure structure */
 		     if (c != null)
@@ -242,11 +286,40 @@ namespace Euresys.MultiCam {
 	 }
 	 
      unsafe void RegisterCallback(void* callbackFunction, void* callBackContext, int signal)
-	 {// no action required
+	 {
+		 sbyte* err= Board_RegisterCallback(((Board)this).impl_, callbackFunction, callBackContext, signal);
+		     if (err != null)
+			 throw new MultiCamException(new String(err));
 	 }
 	
-	void UnregisterCallback(int signal)
-	 {// no action required
+	unsafe void UnregisterCallback(int signal)
+	 {
+		 sbyte* err= Board_UnregisterCallback(((Board)this).impl_, signal);
+		     if (err != null)
+			 throw new MultiCamException(new String(err));
+	 }
+
+     /* The board's callback structure is the channel's */
+     static unsafe BoardCallbacksClass* BoardCallbacks_(BoardCallbacksClass* c, int signal)
+	 {
+		 return ChannelDelegation.Callbacks_(c, signal);
+	 }
+
+     static unsafe void BoardCallbacks_Delete(BoardCallbacksClass* c, void* block)
+	 {
+		 ChannelDelegation.Callbacks_Delete(c, block);
+	 }
+
+     /* The high level generic callback dispatch method, and the delegate that keeps it alive */
+     static unsafe CallbackDelegate boardCallbackDelegate_= new CallbackDelegate(BoardCallback);
+     static IntPtr bcb_= Marshal.GetFunctionPointerForDelegate(boardCallbackDelegate_);
+
+     static unsafe void BoardCallback(void* context, void* info)
+	 {
+		 BoardCallbacksClass* c= (BoardCallbacksClass*)context;
+		 SignalInfo signalInfo= new SignalInfo();
+		 signalInfo.SignalInfo_SetImpl(info, Ownership.DoNotTakeOwnership);
+		 ((BoardDelegate)((GCHandle)c->clientCallbackDelegatePtr_).Target)((Board)((GCHandle)c->callbackThisPtr_).Target, signalInfo);
 	 }
 	public void __dtor()
 	 {
