@@ -64,15 +64,13 @@ namespace Euresys.MultiCam
      
      public unsafe void Dispose()
 	 {
-		 // The lock only guards the null test; the native destructor runs outside it.
+		 // The lock covers the null test, the native destructor and the reset, so only one Dispose destroys.
 		 MultiCam_LockDestructorCriticalSection();
 		
 		 if (impl_ == (void*)0){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
-		 
-		 MultiCam_UnlockDestructorCriticalSection();
 		
 		 // Only owned handles are destroyed natively; borrowed ones are merely detached.
 		 if (ownership_ == Ownership.TakeOwnership)
@@ -82,9 +80,13 @@ namespace Euresys.MultiCam
 			     // A non-null result is an error text; when it throws, impl_ stays set and a later
 			     // Dispose retries.
 			     if (err != null)
-				 throw new MultiCamException(new String(err));
+				 {
+				     MultiCam_UnlockDestructorCriticalSection();
+				     throw new MultiCamException(new String(err));
+				 }
 		     }
 		 this.impl_= null;
+		 MultiCam_UnlockDestructorCriticalSection();
 	 }
 
      public void __dtor()
@@ -112,16 +114,19 @@ namespace Euresys.MultiCam
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
-		 MultiCam_UnlockDestructorCriticalSection();
 
 		 if (ownership_ == Ownership.TakeOwnership)
 		     {
 			 sbyte* err;
 			 err =  Surface_Dtor(impl_);
 			     if (err != null)
-				 throw new MultiCamException(new String(err));
+				 {
+				     MultiCam_UnlockDestructorCriticalSection();
+				     throw new MultiCamException(new String(err));
+				 }
 		     }
 		 this.impl_= null;
+		 MultiCam_UnlockDestructorCriticalSection();
 	 }
 
 	public void __dtor()
@@ -147,16 +152,19 @@ namespace Euresys.MultiCam
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
-		 MultiCam_UnlockDestructorCriticalSection();
 
 		 if (ownership_ == Ownership.TakeOwnership)
 		     {
 			 sbyte* err;
 			 err =  Board_Dtor(impl_);
 			     if (err != null)
-				 throw new MultiCamException(new String(err));
+				 {
+				     MultiCam_UnlockDestructorCriticalSection();
+				     throw new MultiCamException(new String(err));
+				 }
 		     }
 		 this.impl_= null;
+		 MultiCam_UnlockDestructorCriticalSection();
 	 }
 
 	public void __dtor()
@@ -182,16 +190,19 @@ namespace Euresys.MultiCam
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
-		 MultiCam_UnlockDestructorCriticalSection();
 
 		 if (ownership_ == Ownership.TakeOwnership)
 		     {
 			 sbyte* err;
 			 err =  Channel_Dtor(impl_);
 			     if (err != null)
-				 throw new MultiCamException(new String(err));
+				 {
+				     MultiCam_UnlockDestructorCriticalSection();
+				     throw new MultiCamException(new String(err));
+				 }
 		     }
 		 this.impl_= null;
+		 MultiCam_UnlockDestructorCriticalSection();
 	 }
 
 
@@ -224,15 +235,13 @@ namespace Euresys.MultiCam
      
      public unsafe void Dispose()
 	 {
-		 // The lock only guards the null test; the native destructor runs outside it.
+		 // The lock covers the null test, the native destructor and the reset, so only one Dispose destroys.
 		 MultiCam_LockDestructorCriticalSection();
 		
 		 if (impl_ == (void*)0){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
-		 
-		 MultiCam_UnlockDestructorCriticalSection();
 		
 		 if (ownership_ == Ownership.TakeOwnership)
 		     {
@@ -241,9 +250,13 @@ namespace Euresys.MultiCam
 			     // A non-null result is an error text; when it throws, impl_ stays set so Dispose
 			     // can be retried.
 			     if (err != null)
-				 throw new MultiCamException(new String(err));
+				 {
+				     MultiCam_UnlockDestructorCriticalSection();
+				     throw new MultiCamException(new String(err));
+				 }
 		     }
 		 this.impl_= null;
+		 MultiCam_UnlockDestructorCriticalSection();
 	 }
 
      public void __dtor()
@@ -269,16 +282,19 @@ namespace Euresys.MultiCam
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
-		 MultiCam_UnlockDestructorCriticalSection();
 
 		 if (ownership_ == Ownership.TakeOwnership)
 		     {
 			 sbyte* err;
 			 err =  SignalInfo_Dtor(impl_);
 			     if (err != null)
-				 throw new MultiCamException(new String(err));
+				 {
+				     MultiCam_UnlockDestructorCriticalSection();
+				     throw new MultiCamException(new String(err));
+				 }
 		     }
 		 this.impl_= null;
+		 MultiCam_UnlockDestructorCriticalSection();
 	 }
 
 	public void __dtor()

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Euresys;
 using Euresys.MultiCam;
 using Xunit;
@@ -45,11 +47,21 @@ public unsafe class MultiCamTests
         wrap(handle, Ownership.DoNotTakeOwnership)();
         wrap(handle, Ownership.TakeOwnership)();
         Assert.Contains("not a live object", Assert.Throws<MultiCamException>(wrap(handle, Ownership.TakeOwnership)).Message);
+        // Two threads dispose one owning wrapper at once: only one of them destroys
+        for (int i = 0; i < 100; ++i)
+        {
+            Action dispose = wrap((IntPtr)Grabber_Create(kind), Ownership.TakeOwnership);
+            int ready = 0;
+            Func<Task> run = () => Task.Factory.StartNew(() => { Interlocked.Increment(ref ready); while (Volatile.Read(ref ready) < 2) ; dispose(); }, TaskCreationOptions.LongRunning);
+            Task.WaitAll(run(), run());
+        }
     }
 
     [Fact]
     public void DisposeDestroysOnlyOwnedObjects()
     {
+        CheckDispose("Configuration", (h, own) => new Configuration((void*)h, own).Dispose);
+        CheckDispose("BoardList", (h, own) => new BoardList((void*)h, own).Dispose);
         CheckDispose("Surface", (h, own) => { var s = new Surface(); s.Surface_SetImpl((void*)h, own); return s.Dispose; });
         CheckDispose("Board", (h, own) => { var b = new Board(); b.Board_SetImpl((void*)h, own); return b.Dispose; });
         CheckDispose("Channel", (h, own) => { var c = new Channel(); c.Channel_SetImpl((void*)h, own); return c.Dispose; });

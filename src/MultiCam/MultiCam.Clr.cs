@@ -168,6 +168,7 @@ namespace Euresys.MultiCam {
 		 if (cbmap_.ContainsSignal(signal))
 		     {
 				 /* delete callback structure structure */
+			 ChannelDelegation.Callbacks_Dtor((CallbacksClass*)cbmap_.GetVoidStarFromSignal(signal));
 			 MultiCam_Free(cbmap_.GetVoidStarFromSignal(signal));
 			 }
 		     // Remove on a missing key does nothing, so unregistering an unknown signal is
@@ -196,6 +197,13 @@ namespace Euresys.MultiCam {
 		 c->clientCallbackDelegatePtr_= (IntPtr)GCHandle.Alloc(null);
 		 c->signal_= signal;
 		 return c;
+	 }
+
+     /* Free both handles, which release the delegation object and the client's delegate */
+     internal static unsafe void Callbacks_Dtor(CallbacksClass* c)
+	 {
+		 ((GCHandle)c->callbackThisPtr_).Free();
+		 ((GCHandle)c->clientCallbackDelegatePtr_).Free();
 	 }
 
      internal static unsafe void Callbacks_Delete(CallbacksClass* c, void* block)
@@ -278,6 +286,7 @@ namespace Euresys.MultiCam {
 		 if (cbmap_.ContainsSignal(signal))
 		     {
 				 /* delete callback structure structure */
+			 ChannelDelegation.Callbacks_Dtor((BoardCallbacksClass*)cbmap_.GetVoidStarFromSignal(signal));
 			 MultiCam_Free(cbmap_.GetVoidStarFromSignal(signal));
 			 }
 		     // Remove on a missing key does nothing, so unregistering an unknown signal is
