@@ -67,7 +67,7 @@ namespace Euresys.MultiCam
 		 // The lock covers the null test, the native destructor and the reset, so only one Dispose destroys.
 		 MultiCam_LockDestructorCriticalSection();
 		
-		 if (impl_ == (void*)0){
+		 if (impl_ == null){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
@@ -110,7 +110,7 @@ namespace Euresys.MultiCam
      public unsafe void Dispose()
 	 {
 		 MultiCam_LockDestructorCriticalSection();
-		 if (impl_ == (void*)0){
+		 if (impl_ == null){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
@@ -148,7 +148,7 @@ namespace Euresys.MultiCam
      public unsafe void Dispose()
 	 {
 		 MultiCam_LockDestructorCriticalSection();
-		 if (impl_ == (void*)0){
+		 if (impl_ == null){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
@@ -186,7 +186,7 @@ namespace Euresys.MultiCam
      public unsafe void Dispose()
 	 {
 		 MultiCam_LockDestructorCriticalSection();
-		 if (impl_ == (void*)0){
+		 if (impl_ == null){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
@@ -238,7 +238,7 @@ namespace Euresys.MultiCam
 		 // The lock covers the null test, the native destructor and the reset, so only one Dispose destroys.
 		 MultiCam_LockDestructorCriticalSection();
 		
-		 if (impl_ == (void*)0){
+		 if (impl_ == null){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
@@ -278,7 +278,7 @@ namespace Euresys.MultiCam
      public unsafe void Dispose()
 	 {
 		 MultiCam_LockDestructorCriticalSection();
-		 if (impl_ == (void*)0){
+		 if (impl_ == null){
 		     MultiCam_UnlockDestructorCriticalSection();
 		     return;
 		 }
