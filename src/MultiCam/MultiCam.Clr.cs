@@ -16,10 +16,9 @@ namespace Euresys.MultiCam {
 
 	 public unsafe void* GetVoidStarFromSignal(int signal)
 	 {
-		 ValWrap val= new ValWrap(signal);
 		 // An unknown signal makes the indexer return null, and the cast then fails with
 		 // NullReferenceException; check ContainsSignal first.
-		 return (void*)((ValWrap)callbacks_[val]).Value;
+		 return (void*)((ValWrap)callbacks_[new ValWrap(signal)]).Value;
 	 }
 
 	 public unsafe void* GetVoidStarFromIndex(int index)
@@ -49,8 +48,7 @@ namespace Euresys.MultiCam {
 
 	 public unsafe bool ContainsSignal(int signal)
 	 {			
-		 ValWrap val= new ValWrap(signal);
-		 return callbacks_.Contains(val);
+		 return callbacks_.Contains(new ValWrap(signal));
 	 }
      class ValWrap
      {
@@ -127,8 +125,7 @@ namespace Euresys.MultiCam {
 			 }
 		
 		/* Allocate buffer */
-		 CallbacksClass * c = null; 
-		 c = (CallbacksClass*)MultiCam_Malloc((uint)sizeof(CallbacksClass));
+		 CallbacksClass* c = (CallbacksClass*)MultiCam_Malloc((uint)sizeof(CallbacksClass));
 		 try{
 		     /* Create the callback structure structure */
 		     if (c != null)
@@ -153,12 +150,9 @@ namespace Euresys.MultiCam {
 		
 		 /* callback structure structure to local callback data map for later release */
 		 cbmap_.AddVoidStar(signal, c);
-		 
-		 /* get callback structure structure to pass to call back registration function */
-		 void* ptr= cbmap_.GetVoidStarFromSignal(signal);
 		
 		 /* register the high level generic callback dispatch method*/
-		 RegisterCallback((void*)cb_, ptr, signal);
+		 RegisterCallback((void*)cb_, c, signal);
 	 }
 
      public unsafe void UnregisterDelegate(int signal)
@@ -247,8 +241,7 @@ namespace Euresys.MultiCam {
 			 }
 		
 		/* Allocate buffer */
-		 BoardCallbacksClass * c = null; 
-		 c = (BoardCallbacksClass*)MultiCam_Malloc((uint)sizeof(BoardCallbacksClass));
+		 BoardCallbacksClass* c = (BoardCallbacksClass*)MultiCam_Malloc((uint)sizeof(BoardCallbacksClass));
 		 try{
 		     /* Create the callback structure structure */
 		     if (c != null)
@@ -271,12 +264,9 @@ namespace Euresys.MultiCam {
 		
 		 /* callback structure structure to local callback data map for later release */
 		 cbmap_.AddVoidStar(signal, c);
-		 
-		 /* get callback structure structure to pass to call back registration function */
-		 void* ptr= cbmap_.GetVoidStarFromSignal(signal);
 		
 		 /* register the high level generic callback dispatch method*/
-		 RegisterCallback((void*)bcb_, ptr, signal);
+		 RegisterCallback((void*)bcb_, c, signal);
 	 }
 
      public unsafe void UnregisterDelegate(int signal)
