@@ -127,7 +127,7 @@ namespace Euresys.MultiCam {
 		/* Allocate buffer */
 		 CallbacksClass* c = (CallbacksClass*)MultiCam_Malloc((uint)sizeof(CallbacksClass));
 		 try{
-		     /* Create the callback structure structure */
+		     /* Create the callback structure */
 		     if (c != null)
 		     {
 				 c = Callbacks_(c, signal);
@@ -148,7 +148,7 @@ namespace Euresys.MultiCam {
 		 handle = (GCHandle)c->clientCallbackDelegatePtr_;
 		 handle.Target = @delegate;
 		
-		 /* callback structure structure to local callback data map for later release */
+		 /* callback structure to local callback data map for later release */
 		 cbmap_.AddVoidStar(signal, c);
 		
 		 /* register the high level generic callback dispatch method*/
@@ -161,7 +161,7 @@ namespace Euresys.MultiCam {
 			
 		 if (cbmap_.ContainsSignal(signal))
 		     {
-				 /* delete callback structure structure */
+				 /* delete callback structure */
 			 ChannelDelegation.Callbacks_Dtor((CallbacksClass*)cbmap_.GetVoidStarFromSignal(signal));
 			 MultiCam_Free(cbmap_.GetVoidStarFromSignal(signal));
 			 }
@@ -243,7 +243,7 @@ namespace Euresys.MultiCam {
 		/* Allocate buffer */
 		 BoardCallbacksClass* c = (BoardCallbacksClass*)MultiCam_Malloc((uint)sizeof(BoardCallbacksClass));
 		 try{
-		     /* Create the callback structure structure */
+		     /* Create the callback structure */
 		     if (c != null)
 		     {
 				 c = BoardCallbacks_(c, signal);
@@ -262,7 +262,7 @@ namespace Euresys.MultiCam {
 		 handle = (GCHandle)c->clientCallbackDelegatePtr_;
 		 handle.Target = @delegate;
 		
-		 /* callback structure structure to local callback data map for later release */
+		 /* callback structure to local callback data map for later release */
 		 cbmap_.AddVoidStar(signal, c);
 		
 		 /* register the high level generic callback dispatch method*/
@@ -275,7 +275,7 @@ namespace Euresys.MultiCam {
 			
 		 if (cbmap_.ContainsSignal(signal))
 		     {
-				 /* delete callback structure structure */
+				 /* delete callback structure */
 			 ChannelDelegation.Callbacks_Dtor((BoardCallbacksClass*)cbmap_.GetVoidStarFromSignal(signal));
 			 MultiCam_Free(cbmap_.GetVoidStarFromSignal(signal));
 			 }
