@@ -47,7 +47,7 @@ namespace Euresys.MultiCam
 	/// <summary>
 	/// Config wraps the global configuration without ownership, so Dispose never destroys it.
 	/// </summary>
-	public static unsafe Configuration          Config= new Euresys.MultiCam.Configuration(Configuration_Config(), Ownership.DoNotTakeOwnership);
+	public static unsafe Configuration          Config= new Configuration(Configuration_Config(), Ownership.DoNotTakeOwnership);
 	//##############################################################
 	public unsafe void* impl_;
 	public    Ownership ownership_;

@@ -39,12 +39,10 @@ internal delegate void DestructionDelegate(int __unnamed000);
 
 #region Euresys.MultiCam
 namespace Euresys.MultiCam {
-	public delegate void BoardDelegate(Euresys.MultiCam.Board board,
-			Euresys.MultiCam.SignalInfo signal);
+	public delegate void BoardDelegate(Board board, SignalInfo signal);
 	/// <summary>
 	/// Receives the channel that raised the signal, with details in signal.
 	/// </summary>
-	public delegate void ChannelDelegate(Euresys.MultiCam.Channel pChannel,
-			Euresys.MultiCam.SignalInfo signal);
+	public delegate void ChannelDelegate(Channel pChannel, SignalInfo signal);
 } // Euresys.MultiCam
 #endregion
